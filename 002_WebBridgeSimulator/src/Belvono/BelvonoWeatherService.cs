@@ -1,0 +1,302 @@
+namespace Belvono
+{
+	using System;
+	using System.IO;
+	using System.IO.Pipes;
+	using System.ServiceProcess;
+	using System.ComponentModel;
+    using System.Runtime.InteropServices;
+
+
+	using usbSupport.usbFiles;
+	using WeatherReportProcessing;
+	using WebPortalInterface;
+	using ThirdPartyPipe;
+	using ApplicationReporter;
+	using WCSMonitor;
+    using WeatherCenterProtocolData;
+
+	using SystemDefs;
+
+	public class BelvonoWeatherService: ServiceBase
+	{
+        /// <summary>
+        /// These codes must match WeatherCenterServiceCommands; the SCM only passes custom commands
+        /// in the range 128 to 255.
+        /// </summary>
+        private const int SPECIAL_MODE1 = 139;
+        private const int SPECIAL_MODE2 = 140;
+        private const int SPECIAL_MODE3 = 141;
+        private const int SPECIAL_MODE4 = 142;
+        private const int SPECIAL_READ_DUMP = 138;
+        private const int SPECIAL_SET_MAC = 137;
+        private const int SPECIAL_REGISTER = 136;
+        private const int SPECIAL_WEBPORTAL_DISABLE = 135;
+        private const int SPECIAL_WEBPORTAL_ENABLE = 134;
+        private const int SPECIAL_THIRDPARTY_DISABLE = 133;
+        private const int SPECIAL_THIRDPARTY_ENABLE = 132;
+        private const int SPECIAL_USE_USBWEBBRIDGE = 131;
+        private const int SPECIAL_USE_WEATHERCENTER = 130;
+        private const int SPECIAL_APPCLOSING = 129;
+        private const int SPECIAL_APPOPEN = 128;
+
+
+        public SystemDefs.WeatherServiceState myState = new SystemDefs.WeatherServiceState();
+		protected usbSupport.usbFiles.belvonoUSB usb;
+		protected ThirdPartyReporter tp;
+		protected ApplicationReporter.ApplicationReporter AppReporter;
+		protected weatherReportProcessor reportProcessor;
+		protected webPortalReporter portalReporter;
+
+		private IContainer components;
+
+		public BelvonoWeatherService ()
+		{
+			InitializeComponent ();
+		}
+
+
+
+		/// <summary>
+		/// Each state-changing command persists myState at once, so a crash before OnStop still
+		/// keeps the last command.
+		/// </summary>
+		protected override void OnCustomCommand (int command)
+		{
+			base.OnCustomCommand (command);
+
+
+            switch (command)
+			{
+                case SPECIAL_REGISTER :
+                {
+                    portalReporter.Register();
+                    break;
+                }
+                case SPECIAL_WEBPORTAL_DISABLE:
+                {
+                    myState.sendWebPortal = false;
+                    webPortalReporter.enabled = false;
+                    WeatherServiceState.Serialize(myState);
+                    break;
+
+                }
+                case SPECIAL_WEBPORTAL_ENABLE:
+                {
+                    // The MAC address is only read in Mode3 or Mode4; in other modes an enable
+                    // command leaves the portal off and saves nothing.
+                    if ((WeatherCenterDefs.WeatherCenterModes.Mode3 == myState.commandedMode) ||
+                    (WeatherCenterDefs.WeatherCenterModes.Mode4 == myState.commandedMode))
+                    {
+                        using (NamedPipeClientStream clientStream =
+                            new NamedPipeClientStream(
+                                ".",
+                               WeatherCenterDefs.WeatherCenterApplicationMacAddressPipe,
+                                PipeDirection.In,
+                                PipeOptions.None))
+                        {
+                            // Connect blocks with no timeout until the desktop app opens the MAC
+                            // address pipe, so the command handler waits until then.
+                            clientStream.Connect();
+                            using (BinaryReader br =
+                                            new BinaryReader(
+                                            (Stream)clientStream))
+                            {
+                                myState.MacAddress = br.ReadString();
+                                myState.sendWebPortal = true;
+                                webPortalReporter.mac = myState.MacAddress;
+                                webPortalReporter.enabled = true;
+                                WeatherServiceState.Serialize(myState);
+                            }
+                        }
+              }
+
+                break;
+
+                }
+                case SPECIAL_THIRDPARTY_DISABLE:
+                {
+                    myState.sendThirdParty = false;
+                    WeatherServiceState.Serialize(myState);
+                    break;
+                }
+                // Only persists the current state; sendThirdParty is not set to true here.
+                case SPECIAL_THIRDPARTY_ENABLE :
+                {
+                    WeatherServiceState.Serialize(myState);
+                    break;
+                }
+                // Mode1 and Mode2 stop both readers, while Mode3 and Mode4 start them; OnStart
+                // repeats this mapping for the restored mode.
+                case SPECIAL_MODE1:
+                {
+                    usb.stopReading5inOne();
+                    usb.stopReadingPressure();
+                    myState.commandedMode = WeatherCenterDefs.WeatherCenterModes.Mode1;
+                    WeatherServiceState.Serialize(myState);
+                    break;
+                }
+                case SPECIAL_MODE2:
+                {
+                    myState.commandedMode = WeatherCenterDefs.WeatherCenterModes.Mode2;
+                    usb.stopReading5inOne();
+                    usb.stopReadingPressure();
+                    WeatherServiceState.Serialize(myState);
+                    break;
+                }
+                case SPECIAL_MODE3:
+                {
+                    myState.commandedMode = WeatherCenterDefs.WeatherCenterModes.Mode3;
+                    usb.startReading5inOne();
+                    usb.startReadingPressure();
+                    WeatherServiceState.Serialize(myState);
+                    break;
+                }
+                case SPECIAL_MODE4:
+                {              
+                    myState.commandedMode = WeatherCenterDefs.WeatherCenterModes.Mode4;
+                    usb.startReading5inOne();
+                    usb.startReadingPressure();
+                    WeatherServiceState.Serialize(myState);
+                    break;
+                }
+                 case SPECIAL_USE_USBWEBBRIDGE:
+                 {
+                    myState.commandedDevice = WeatherCenterDefs.USBDevice.USBWebBridge;
+                    WeatherServiceState.Serialize(myState);
+                    break;
+                }
+                case SPECIAL_USE_WEATHERCENTER:
+                {
+                    myState.commandedDevice = WeatherCenterDefs.USBDevice.WeatherCenter;
+                    WeatherServiceState.Serialize(myState);
+                    break;
+                }
+                case SPECIAL_READ_DUMP :
+                {
+                    try
+                    {
+                        // A dump is only taken in Mode1 or Mode3; in other modes the command does
+                        // nothing.
+                        if ((WeatherCenterDefs.WeatherCenterModes.Mode1 == myState.commandedMode) ||
+                            (WeatherCenterDefs.WeatherCenterModes.Mode3 == myState.commandedMode))
+                        {
+                            WeatherCenterDataDump wcdd = new WeatherCenterDataDump();
+                            usb.readData(wcdd);
+
+                            // Allows a single client; WaitForConnection blocks the command thread
+                            // until the app connects to the dump pipe.
+                            using (NamedPipeServerStream pipewriter_test =
+                                new NamedPipeServerStream(
+                                    SystemDefs.WeatherCenterDefs.WeatherCenterApplicationDataDumpPipe,
+                                    PipeDirection.InOut, 1,
+                                    PipeTransmissionMode.Message))
+                            {
+                                pipewriter_test.WaitForConnection();
+                                wcdd.writeStream(pipewriter_test);
+                            }
+                         }
+                         break;
+                    }
+                    catch (Exception e)
+                   {
+                        // Any failure in readData, pipe creation or writing ends here and is
+                        // logged under the same message.
+                        WCSMonitor.EventMon.LogWarning("Failed to create named pipe" + SystemDefs.WeatherCenterDefs.WeatherCenterApplicationDataDumpPipe);
+                    }
+                    break;
+                }
+               
+        
+             }
+       }
+
+
+		protected override void OnStart (string[] args)
+		{
+			// The USB device is found before the report processor is built on it.
+			usb = new belvonoUSB ();
+			usb.FindTheHid ();
+			// Always starts from a Mode2 state built here, before the MAC address and portal flag
+			// below are applied.
+			myState = new SystemDefs.WeatherServiceState (SystemDefs.WeatherCenterDefs.WeatherCenterModes.Mode2);
+
+			reportProcessor = new weatherReportProcessor (usb);
+			portalReporter = new webPortalReporter (SystemDefs.WeatherCenterDefs.weatherPortalReportURL);
+
+			// Reports only reach the portal after this subscription; the ApplicationReporter is
+			// never created here.
+			reportProcessor.newReport += portalReporter.reportConsumer;
+
+			if (myState.MacAddress != "") 
+			{
+				webPortalReporter.mac = myState.MacAddress;
+			}
+
+			if (myState.sendWebPortal) 
+			{
+				webPortalReporter.enabled = true;
+			}
+
+            
+ 			switch (myState.commandedMode)
+            {
+                case WeatherCenterDefs.WeatherCenterModes.Mode1:
+                {
+                    usb.stopReading5inOne();
+                    usb.stopReadingPressure();
+                    break;
+                }
+                case WeatherCenterDefs.WeatherCenterModes.Mode2:
+                {
+                    usb.stopReading5inOne();
+                    usb.stopReadingPressure();
+                    break;
+                }
+                case WeatherCenterDefs.WeatherCenterModes.Mode3:
+                {
+			        usb.startReading5inOne();
+			        usb.startReadingPressure();
+                    break;
+                }
+                case WeatherCenterDefs.WeatherCenterModes.Mode4:
+                {
+				    usb.startReading5inOne();
+				    usb.startReadingPressure();
+                    break;
+                }
+
+            }
+
+		}
+
+		protected override void OnStop ()
+		{
+			// Readers are stopped before the state is saved so no new reading arrives after it is
+			// persisted.
+			usb.stopReading5inOne ();
+			usb.stopReadingPressure ();
+			WeatherServiceState.Serialize (myState);
+			reportProcessor = null;
+			portalReporter = null;
+		}
+
+		protected override void Dispose (bool disposing)
+		{
+			if (disposing && (components != null)) 
+			{
+				components.Dispose ();
+			}
+			base.Dispose (disposing);
+		}
+
+		private void 
+		InitializeComponent ()
+		{
+			// 
+			// WeatherCenterService
+			// 
+			ServiceName = SystemDefs.WeatherCenterDefs.WeatherCenterServiceName;
+		}
+	}
+}

@@ -1,0 +1,379 @@
+using System;
+using System.Linq;
+using System.IO;
+using System.IO.Pipes;
+using usbSupport.usbFiles;
+using WCSMonitor;
+
+namespace WeatherCenterProtocolData
+{
+    public class WeatherCenterDataDump
+    {
+
+        /// <summary>
+        /// Frames start with Byte0 then Byte1; the group number is 2 bytes after the preamble and
+        /// the packet count is a big-endian value at offsets 5 and 6.
+        /// </summary>
+        public const int msgSize = 32;
+        public const byte Byte0 = 0xAA;
+        public const byte Byte1 = 0x55;
+        public const int maxDT4Size = 2024;
+        public const int DATA_GROUPS_PER_DUMP = 7;
+        public static int GROUP_NUM_OFFSET = 2;
+        public static int PACK_COUNT_H = 5;
+        public static int PACK_COUNT_L = 6;
+        public static int packetSize = 8;
+        public static int preambleSize = 8;
+
+        public DataGroup[] dts = new DataGroup[DATA_GROUPS_PER_DUMP];
+        private bool done = false;
+        public bool Done
+        {
+            get
+            {
+                return done;
+            }
+            private set
+            {
+                done = value;
+            }
+        }
+
+        public DataGroup dg;
+
+        internal DataGroup getDataGroup(ref byte[] msg)
+        {
+            DataGroup dg = new DataGroup(ref msg);
+
+            // GroupNumber comes from device bytes and is used as an index unchecked; anything
+            // above 6 throws IndexOutOfRangeException.
+            dts[dg.GroupNumber] = dg;
+            if (6 == dg.GroupNumber)
+            {
+                Done = true;
+            }
+            return dg;
+        }
+        /// <summary>
+        /// Returns 1 once group 6 has been seen, 0 when more data is needed, and 2 when no preamble
+        /// was found in the first message.
+        /// </summary>
+        public int update(byte[] msg)
+        {
+            if (null == dg)
+            {
+                bool bFound = findPreamble(ref msg);
+                if (bFound)
+                {
+                    dg = getDataGroup(ref msg);
+                    while (msg != null)
+                    {
+                        dg = getDataGroup(ref msg);
+                    }
+                    if (Done)
+                        return 1;
+                    return 0;
+                }
+                else
+                {
+                    return 2;
+                }
+            }
+
+            bool added = dg.update(ref msg);
+
+            /*
+             * 3 cases
+             * !added && msg, means we're done with this data group, and the preamble was in this message so make a new data group and continue
+             * !added, !msg, need more
+             * added && !msg end of the message return
+             * added - it's all been assigned need fall through to done
+             */
+            if (!added && msg == null)
+            {
+                return 0;
+            }
+
+            if (!added && (msg != null))
+            {
+                dg = getDataGroup(ref msg);
+                while (msg != null)
+                {
+                    dg = getDataGroup(ref msg);
+                }
+                if (Done)
+                    return 1;
+                return 0;
+            }
+
+            if (added)
+            {
+                dg = null;
+            }
+
+			
+            
+            if (Done)
+                return 1;
+            return 0;
+
+        }
+        public static bool findPreamble(ref byte[] msg)
+        {
+            int ret = findStartPreamble(msg);
+            if (ret < 0)
+            {
+                return false;
+            }
+            /* remove the bytes before the preamble */
+            Array.Reverse(msg);
+            Array.Resize(ref msg, (msg.Length - ret));  
+            Array.Reverse(msg);
+
+            return true;
+        }
+        public static int findStartPreamble(byte[] msg)
+        {
+            int ret;
+            int ret1;
+
+            // Only the first 0xAA and first 0x55 are compared, so a 0x55 earlier in the message
+            // hides a real preamble later on.
+            ret = Array.IndexOf(msg, (byte)Byte0);
+            ret1 = Array.IndexOf(msg, (byte)Byte1);
+
+            if ((ret + 1) == ret1)
+            {
+                return ret;
+            }
+            return -1;
+        }
+
+        public static WeatherCenterDataDump readStream(Stream instream)
+        {
+            WeatherCenterDataDump wcdd = new WeatherCenterDataDump();
+
+            try
+            {
+                using (BinaryReader br = new BinaryReader(instream))
+                {
+
+                    // Groups 1 to 6 are read in order, matching writeStream; group 0 stays null.
+                    for (int itr = 1; itr < 7; ++itr)
+                    {
+                        DataGroup dg = DataGroup.readStream(br);
+                        wcdd.dts[itr] = dg;
+                    }
+                    wcdd.done = true;
+                }
+            }
+            catch(Exception e)
+            { 
+                EventMon.LogWarning("Server error on reading weather center data dump" + e.Message);
+            }
+            return wcdd;
+
+        }
+        public void writeStream(Stream onstream)
+        {
+            using (BinaryWriter bw = new BinaryWriter(onstream))
+            {
+
+                // Writes groups 1 to 6 in order, so each must already be filled or this throws.
+                for (int itr = 1; itr < 7; ++itr)
+                {
+                    dts[itr].writeStream(bw);
+                }
+             }
+        }
+    }
+    /*  WeatherCenter Data dump consists of up to 7 groups
+     *  0 - The first packet with the Belvono Logger
+     *  1 - Indoor / Outdoor Temperature 
+     *  2 - Rain Gauge
+     *  3 - Anemometer
+     *  4 - Pressure
+     *  6 - End of Message
+     * 1 - 4 are the groups of interest.  
+     * Group 4 (pressure) is variable length
+     * 
+     */
+    public class DataGroup
+    {
+        
+        public ushort packetCount = 0;
+        private byte groupNumber;
+        public byte[] data = new byte[0];
+        public int count = 0;
+
+        public byte GroupNumber
+        {
+            get
+            {
+                return groupNumber;
+            }
+            set
+            {
+                groupNumber = value;
+            }
+        }
+        public static DataGroup readStream(BinaryReader br)
+        {
+            DataGroup dg = new DataGroup();
+            try
+            {
+                dg.GroupNumber = br.ReadByte();
+                dg.count = br.ReadInt32();
+                dg.data = new byte[dg.count];
+                for (int itr = 0; itr < dg.count; ++itr)
+                {
+                    dg.data[itr] = br.ReadByte();
+                }
+            }
+            catch (Exception e)
+            {
+                WCSMonitor.EventMon.LogWarning(e.Message);
+            }
+            return dg;
+        }
+        public void writeStream(BinaryWriter bw)
+        {
+            bw.Write(GroupNumber);
+            bw.Write(count);
+
+            foreach (byte b in data)
+            {
+                bw.Write(b);
+            }
+        }
+
+        public DataGroup()
+        {
+            count = 0;
+            groupNumber = 0;
+            packetCount = 0;
+            data = new byte[0];
+        }
+
+        public DataGroup(ref byte[] msg)
+        {
+            int start = WeatherCenterDataDump.findStartPreamble(msg);
+            if (start < 0)
+            {
+                return;
+            }
+            /* We have a preamble, followed by the groupNumber and the packet count */
+            groupNumber = msg[start + WeatherCenterDataDump.GROUP_NUM_OFFSET];
+            // Example: high byte 0x01 and low byte 0x02 give 258 packets.
+            ushort byte0 = (ushort)(msg[start + WeatherCenterDataDump.PACK_COUNT_H] << 8);
+            ushort byte1 = msg[start + WeatherCenterDataDump.PACK_COUNT_L];
+            packetCount = (ushort)(byte0 + byte1);
+
+            if (groupNumber == 4)
+            {
+                // Pressure groups carry four times the stated count, so 10 becomes 40 packets, or
+                // 320 bytes.
+                packetCount *= 4;
+            }
+
+            if (groupNumber == 6)
+            {
+                packetCount = 0;
+            }
+
+            // The buffer holds packetCount packets of 8 bytes each; copies beyond that size throw.
+            data = new byte[packetCount * WeatherCenterDataDump.packetSize];
+
+            /* remove the preamble bytes and count the rest if more then 0*/
+            int shift = msg.Length - WeatherCenterDataDump.preambleSize;
+            if (shift > 0)
+            {
+                Array.Reverse(msg);
+                Array.Resize(ref msg, shift);   // remove the preamble
+                Array.Reverse(msg);
+
+                /*  and try to find the next preamble */
+                start = WeatherCenterDataDump.findStartPreamble(msg);
+                if (start < 0)
+                {
+                    /* didn't find it, maybe the next call to update we'll find the next preamble; so add the rest and return */
+                    Array.Copy(msg, 0, data, 0, shift);
+                    count = shift;
+                    // packetCount now counts only the packets still expected; a trailing partial
+                    // packet is not subtracted.
+                    packetCount -= (ushort)(shift / WeatherCenterDataDump.packetSize);
+
+                    msg = null;
+                    return;
+                }
+                /* else found the next start preamble, so copy in the rest (up to that preamble) return ptr to that preamble, tell me whether we found one */
+                Array.Copy(msg, 0, data, 0, start);
+                count = start;
+                packetCount -= (ushort)(start / WeatherCenterDataDump.packetSize);
+                Array.Reverse(msg);
+                Array.Resize(ref msg, (msg.Length - start));   // remove the bytes before the preamble
+                Array.Reverse(msg);
+            }
+            else
+            {
+                msg = null;
+            }
+        }
+
+        public bool update(ref byte[] msg)
+        {
+            // Returns false when no packets remain, so the caller treats the message as the start
+            // of a new group.
+            if (0 == packetCount)
+            {
+                return false;
+            }
+
+            int index;
+
+            /* this is a new message packet ...look for a new preamble */
+            index = WeatherCenterDataDump.findStartPreamble(msg);
+
+            /* no preamble so add the whole and return */
+            if (index < 0)
+            {
+                // A message holding more packets than remain is not copied and falls through to
+                // return true, so its bytes are dropped.
+                if ((msg.Length / WeatherCenterDataDump.packetSize) <= packetCount)
+                {
+                    Array.Copy(msg, 0, data, count, msg.Length);
+                    count += msg.Length;
+
+                    packetCount -= (ushort)(msg.Length / WeatherCenterDataDump.packetSize);
+                    msg = null;
+                    if (0 == packetCount)
+                    {
+                        return true;
+                    }
+
+
+                    return false;
+                }
+
+            }
+            else
+            {
+
+                /* copy in the stuff up to the preamble */
+                Array.Copy(msg, 0, data, count, index);
+                count += index;
+
+
+                packetCount -= (ushort)(index / WeatherCenterDataDump.packetSize);
+                Array.Reverse(msg);
+                Array.Resize(ref msg, (msg.Length - index));   // remove the bytes before the preamble
+                Array.Reverse(msg);
+
+                return false;
+            }
+            return true;
+        }
+    }
+
+
+}
