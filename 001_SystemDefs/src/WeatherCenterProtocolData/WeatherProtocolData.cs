@@ -147,11 +147,15 @@ namespace WeatherCenterProtocolData
         }
        public static int findStartPreamble(byte[] msg)
         {
+            //the preamble is the first Byte0 directly followed by Byte1, a lone Byte0 or Byte1 in the data is skipped
             int start = Array.IndexOf(msg, Byte0);
-            int end = Array.IndexOf(msg, Byte1);
-            if (start+1 == end)
-                return start;
-
+            while (start >= 0)
+            {
+                int end = Array.IndexOf(msg, Byte1, start + 1);
+                if (start+1 == end)
+                    return start;
+                start = Array.IndexOf(msg, Byte0, start + 1);
+            }
             return -1;            
         }
 

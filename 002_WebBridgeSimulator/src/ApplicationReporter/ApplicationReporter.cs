@@ -36,12 +36,12 @@ namespace ApplicationReporter
         public ApplicationReporter(string pipename)
         {
             pipeName = pipename;
-            // An output-only message pipe allowing at most two server instances; this object holds
-            // one of them.
+            // An output-only byte pipe (Mono has no message pipes here) allowing at most two server
+            // instances; this object holds one of them.
             pipeServer = new NamedPipeServerStream(pipeName,
                                                     PipeDirection.Out,
                                                     2,
-                                                    PipeTransmissionMode.Message,
+                                                    PipeTransmissionMode.Byte,
                                                     PipeOptions.Asynchronous);
         }
 
@@ -77,9 +77,8 @@ namespace ApplicationReporter
             {
                 if ( EnableApplicationStreaming && pipeServer.IsConnected)
                 {
-                    // Disposing the BinaryWriter also disposes pipeServer, so any later write
-                    // finds the pipe closed.
-                    using (BinaryWriter bw = new BinaryWriter(pipeServer))
+                    // The BinaryWriter leaves pipeServer open, so the app gets every later report too.
+                    using (BinaryWriter bw = new BinaryWriter(pipeServer, new System.Text.UTF8Encoding(), true))
                     {
                         bw.Write(report);
                         bw.Flush();

@@ -44,7 +44,7 @@ namespace Belvono
         public SystemDefs.WeatherServiceState myState = new SystemDefs.WeatherServiceState();
 		protected usbSupport.usbFiles.belvonoUSB usb;
 		protected ThirdPartyReporter tp;
-		protected ApplicationReporter.ApplicationReporter AppReporter;
+		protected ApplicationReporter AppReporter;
 		protected weatherReportProcessor reportProcessor;
 		protected webPortalReporter portalReporter;
 
@@ -68,6 +68,16 @@ namespace Belvono
 
             switch (command)
 			{
+                case SPECIAL_APPOPEN:
+                {
+                    AppReporter.EnableApplicationStreaming = true;
+                    break;
+                }
+                case SPECIAL_APPCLOSING:
+                {
+                    AppReporter.EnableApplicationStreaming = false;
+                    break;
+                }
                 case SPECIAL_REGISTER :
                 {
                     portalReporter.Register();
@@ -117,12 +127,14 @@ namespace Belvono
                 case SPECIAL_THIRDPARTY_DISABLE:
                 {
                     myState.sendThirdParty = false;
+                    tp.EnableThirdPartyStreaming = myState.sendThirdParty;
                     WeatherServiceState.Serialize(myState);
                     break;
                 }
-                // Only persists the current state; sendThirdParty is not set to true here.
                 case SPECIAL_THIRDPARTY_ENABLE :
                 {
+                    myState.sendThirdParty = true;
+                    tp.EnableThirdPartyStreaming = myState.sendThirdParty;
                     WeatherServiceState.Serialize(myState);
                     break;
                 }
@@ -190,7 +202,7 @@ namespace Belvono
                                 new NamedPipeServerStream(
                                     SystemDefs.WeatherCenterDefs.WeatherCenterApplicationDataDumpPipe,
                                     PipeDirection.InOut, 1,
-                                    PipeTransmissionMode.Message))
+                                    PipeTransmissionMode.Byte))
                             {
                                 pipewriter_test.WaitForConnection();
                                 wcdd.writeStream(pipewriter_test);
@@ -224,9 +236,13 @@ namespace Belvono
 			reportProcessor = new weatherReportProcessor (usb);
 			portalReporter = new webPortalReporter (SystemDefs.WeatherCenterDefs.weatherPortalReportURL);
 
-			// Reports only reach the portal after this subscription; the ApplicationReporter is
-			// never created here.
+			// Reports only reach the portal, third parties and the app after these subscriptions.
 			reportProcessor.newReport += portalReporter.reportConsumer;
+			tp = new ThirdPartyReporter (SystemDefs.WeatherCenterDefs.WeatherCenterThirdPartyPipe);
+			tp.EnableThirdPartyStreaming = myState.sendThirdParty;
+			reportProcessor.newReport += tp.reportConsumer;
+			AppReporter = new ApplicationReporter (SystemDefs.WeatherCenterDefs.WeatherCenterApplicationPipe);
+			AppReporter.subscribeToReports (reportProcessor);
 
 			if (myState.MacAddress != "") 
 			{

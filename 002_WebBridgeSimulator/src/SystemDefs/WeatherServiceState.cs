@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using System.IO;
-using WeatherCenterDefs;
+using static SystemDefs.WeatherCenterDefs;
 
 namespace SystemDefs
 {

@@ -12,9 +12,7 @@ namespace ThirdPartyPipe
     {
         int numUsers = 10;
         private string pipeName;
-        private NamedPipeServerStream pipeServer;
         private bool enabled;
-        private System.Threading.Thread server;
 
         public bool EnableThirdPartyStreaming
         {
@@ -25,9 +23,6 @@ namespace ThirdPartyPipe
         public ThirdPartyReporter(string pipename)
         {
             pipeName = pipename;
-            // One pipe instance and one thread are created per reporter. Both are single-use.
-            this.pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, numUsers);
-            this.server = new System.Threading.Thread(this.pipeWriterThread);
         }
         
         public void reportConsumer(string report)
@@ -39,9 +34,10 @@ namespace ThirdPartyPipe
         {
             if (this.EnableThirdPartyStreaming)
             {
-                // Thread.Start can run only once per thread, so a second report while streaming is
-                // enabled throws ThreadStateException.
-                this.server.Start(report);
+                // Each report gets its own thread and pipe instance, which waits for a client.
+                System.Threading.Thread server = new System.Threading.Thread(this.pipeWriterThread);
+                server.IsBackground = true;
+                server.Start(report);
             }
         }
         // Start the pipe writer as a new thread.
@@ -49,20 +45,21 @@ namespace ThirdPartyPipe
         {
             
             string sentstring = (string)report;
-            // Blocks the worker thread until a client connects. Only IOException from the write is
-            // caught.
-            this.pipeServer.WaitForConnection();
+            // Blocks the worker thread until a client connects. A report made while all numUsers
+            // instances wait is logged and dropped.
             try
             {
-                StreamString ss = new StreamString(this.pipeServer);
-                ss.WriteString(sentstring);
+                using (NamedPipeServerStream pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, numUsers))
+                {
+                    pipeServer.WaitForConnection();
+                    StreamString ss = new StreamString(pipeServer);
+                    ss.WriteString(sentstring);
+                }
             }
             catch (IOException e)
             {
                 WCSMonitor.EventMon.LogWarning(e.Message.ToString());
             }
-            // Closes the pipe after one message; this instance cannot accept another client.
-            pipeServer.Close();
         }
     }
 }

@@ -137,14 +137,17 @@ namespace WeatherCenterProtocolData
             int ret;
             int ret1;
 
-            // Only the first 0xAA and first 0x55 are compared, so a 0x55 earlier in the message
-            // hides a real preamble later on.
+            // The preamble is the first 0xAA directly followed by 0x55; a lone 0xAA or 0x55 in the
+            // data before it is skipped.
             ret = Array.IndexOf(msg, (byte)Byte0);
-            ret1 = Array.IndexOf(msg, (byte)Byte1);
-
-            if ((ret + 1) == ret1)
+            while (ret >= 0)
             {
-                return ret;
+                ret1 = Array.IndexOf(msg, (byte)Byte1, ret + 1);
+                if ((ret + 1) == ret1)
+                {
+                    return ret;
+                }
+                ret = Array.IndexOf(msg, (byte)Byte0, ret + 1);
             }
             return -1;
         }

@@ -49,9 +49,8 @@ This parameter may require detailed logic for values related to rainfall buckets
         public override string ToString()
         {
 
-            // F0 rounds to a whole number, so 0.43 is written as "0". Fractional rainfall is lost
-            // in this output.
-            return String.Format("&rainfall={0,1:F0}", RainFall);
+            // F2 keeps hundredths of an inch, the precision of the device, so 0.43 is written as "0.43".
+            return String.Format("&rainfall={0,1:F2}", RainFall);
         }
 
 
