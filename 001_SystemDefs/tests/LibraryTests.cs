@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using SystemDefs;
 using WeatherCenterApp.weatherStream;
