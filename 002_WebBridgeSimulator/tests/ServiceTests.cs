@@ -93,6 +93,16 @@ namespace service_rev2.Tests
             }));
         }
 
+        /// <summary>
+        /// Two reports, sorted, since the 5-in-1 and pressure readers race.
+        /// </summary>
+        private static string[] TwoReports(Func<string> read)
+        {
+            string[] reports = { ServiceRun.Within(Task.Run(read)), ServiceRun.Within(Task.Run(read)) };
+            Array.Sort(reports, StringComparer.Ordinal);
+            return reports;
+        }
+
         private static WeatherServiceState SavedState()
         {
             return WeatherServiceState.DeSerialize(ServiceRun.StateFile);
@@ -105,8 +115,7 @@ namespace service_rev2.Tests
             {
                 run.Command("EnableThirdPartyStreaming");
                 run.Command("Mode3");
-                string[] reports = { ReadThirdParty(10000), ReadThirdParty(10000) };
-                Array.Sort(reports, StringComparer.Ordinal);
+                string[] reports = TwoReports(() => ReadThirdParty(10000));
                 Assert.Equal("&mt=5inOne&windspeed=6&temperature=72&humidity=45&rainfall=0.43", reports[0]);
                 Assert.StartsWith("&mt=pressure&C1=BCE5", reports[1]);
             }
@@ -141,9 +150,7 @@ namespace service_rev2.Tests
                 app.Connect(10000);
                 run.Command("AppOpen");
                 run.Command("Mode3");
-                BinaryReader reader = new BinaryReader(app);
-                string[] reports = { ServiceRun.Within(Task.Run(() => reader.ReadString())), ServiceRun.Within(Task.Run(() => reader.ReadString())) };
-                Array.Sort(reports, StringComparer.Ordinal);
+                string[] reports = TwoReports(new BinaryReader(app).ReadString);
                 Assert.StartsWith("&mt=5inOne&windspeed=6", reports[0]);
                 Assert.StartsWith("&mt=pressure&C1=BCE5", reports[1]);
             }
@@ -209,8 +216,7 @@ namespace service_rev2.Tests
                 Assert.False(received.TryTake(out late, usbSupport.usbFiles.belvonoUSB.ReadPeriodMilliseconds + 1500), late);
 
                 run.Command("Mode4");
-                string[] readings = { ServiceRun.Within(Task.Run(() => received.Take())), ServiceRun.Within(Task.Run(() => received.Take())) };
-                Array.Sort(readings, StringComparer.Ordinal);
+                string[] readings = TwoReports(received.Take);
                 Assert.Equal("/messages/?id=" + Mac + "&mt=5inOne&windspeed=7&temperature=73&humidity=46&rainfall=0.45", readings[0]);
                 Assert.StartsWith("/messages/?id=" + Mac + "&mt=pressure&C1=BCE5", readings[1]);
             }
