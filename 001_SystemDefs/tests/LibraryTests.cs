@@ -42,6 +42,49 @@ namespace SystemDefs.Tests
             Assert.Equal(WeatherCenterDefs.WeatherCenterModes.Mode3, restored.commandedMode);
             Assert.Equal("00-11-22-33-44-55", restored.MacAddress);
             Assert.True(restored.knots && restored.sendThirdParty && restored.mph);
+
+            // A state file that can't be read is made anew from the mode asked for.
+            File.WriteAllText(Path.Combine(Bin, "AppStates.xml"), "not xml");
+            Assert.Equal(WeatherCenterDefs.WeatherCenterModes.Mode4, new WeatherServiceState(WeatherCenterDefs.WeatherCenterModes.Mode4).commandedMode);
+            Assert.Equal(WeatherCenterDefs.WeatherCenterModes.Mode4, new WeatherServiceState(WeatherCenterDefs.WeatherCenterModes.Mode1).commandedMode);
+        }
+
+        /// <summary>
+        /// A group's frame: the preamble, its group number and packet count, then its bytes.
+        /// </summary>
+        private static byte[] Frame(byte group, byte packets, params byte[] data)
+        {
+            return new byte[] { 0xAA, 0x55, group, 0, 0, 0, packets, 0 }.Concat(data).ToArray();
+        }
+
+        private static byte[] Bytes(int count, int first)
+        {
+            return Enumerable.Range(first, count).Select(b => (byte)b).ToArray();
+        }
+
+        [Fact]
+        public void UpdateTakesStrayBytesOddReadsOverlongChunksAndUnknownGroups()
+        {
+            WeatherCenterDataDump dump = new WeatherCenterDataDump();
+            // maxMinDay ends in its own frame; a following read with no preamble is used up, not spun on.
+            Assert.Equal(0, dump.update(Frame(1, 1, Bytes(8, 0x11))));
+            Task<int> stray = Task.Run(() => dump.update(Bytes(3, 0x01)));
+            Assert.True(stray.Wait(5000), "update did not return");
+            Assert.Equal(0, stray.Result);
+            // AllRecordsComplete, group 7, has no slot and is not kept.
+            Assert.Equal(0, dump.update(Frame(7, 0)));
+            // maxMinHistory expects 16 bytes: reads of 5, 5 and 7 fill it, and the last byte belongs to no group.
+            Assert.Equal(0, dump.update(Frame(2, 2)));
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { Bytes(5, 0x21), Bytes(5, 0x26), Bytes(7, 0x2B) }.Select(dump.update));
+            // timeLastRecord expects 24 bytes: two reads of 12 end it, so 8 more bytes start no group.
+            Assert.Equal(0, dump.update(Frame(3, 3)));
+            Assert.Equal(0, dump.update(Bytes(12, 0x31)));
+            Assert.Equal(0, dump.update(Bytes(12, 0x3D)));
+            Assert.Equal(2, dump.update(Bytes(8, 0x01)));
+            // currentRecord declares no packets, so the bytes after it are not stored; it ends the dump.
+            Assert.Equal(1, dump.update(Frame(6, 0, Bytes(8, 0x61))));
+            Assert.Equal(Bytes(16, 0x21), dump.dts[2].data);
+            Assert.Equal(Bytes(24, 0x31), dump.dts[3].data);
         }
 
         [Fact]
@@ -73,6 +116,49 @@ namespace SystemDefs.Tests
                 Assert.Equal(dump.dts[group].data.Take(dump.dts[group].count), read.dts[group].data);
             }
             Assert.True(read.Done);
+        }
+
+        [Fact]
+        public void APartlyReceivedDumpIsWrittenWholeAndACutStreamIsNotDone()
+        {
+            WeatherCenterDataDump dump = new WeatherCenterDataDump();
+            // intervalData gets 8 of its 32 bytes, CurrenetTime never comes, then currentRecord ends the dump.
+            dump.update(Frame(1, 1, Bytes(8, 0x11)).Concat(Frame(2, 1, Bytes(8, 0x21))).ToArray());
+            dump.update(Frame(3, 1, Bytes(8, 0x31)).Concat(Frame(4, 1, Bytes(8, 0x41))).ToArray());
+            Assert.Equal(1, dump.update(Frame(6, 0)));
+            MemoryStream stream = new MemoryStream();
+            dump.writeStream(stream);
+            byte[] written = stream.ToArray();
+            WeatherCenterDataDump read = WeatherCenterDataDump.readStream(new MemoryStream(written));
+            Assert.True(read.Done);
+            Assert.Equal(new[] { 1, 2, 3, 4, 0, 6 }, read.dts.Skip(1).Select(g => (int)g.GroupNumber));
+            Assert.Equal(Bytes(8, 0x41), read.dts[4].data);
+            // Cut inside intervalData's bytes.
+            Assert.False(WeatherCenterDataDump.readStream(new MemoryStream(written, 0, 48)).Done);
+        }
+
+        /// <summary>
+        /// A stream that hands out at most three bytes a read, as a pipe may.
+        /// </summary>
+        private sealed class TrickleStream : MemoryStream
+        {
+            public TrickleStream(byte[] bytes) : base(bytes) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, Math.Min(count, 3));
+            }
+        }
+
+        [Fact]
+        public void StreamStringReadsShortReadsWholeAndEndsAtTheEndOfTheStream()
+        {
+            MemoryStream written = new MemoryStream();
+            new StreamString(written).WriteString("&mt=5inOne&windspeed=6");
+            StreamString reader = new StreamString(new TrickleStream(written.ToArray()));
+            Assert.Equal("&mt=5inOne&windspeed=6", reader.ReadString());
+            Assert.Throws<EndOfStreamException>(() => reader.ReadString());
+            Assert.Throws<EndOfStreamException>(() => new StreamString(new MemoryStream(written.ToArray(), 0, 10)).ReadString());
         }
 
         [Fact]

@@ -142,6 +142,17 @@ namespace service_rev2.Tests
         }
 
         [Fact]
+        public void AStateFileThatCantBeReadIsMadeAnewAtStart()
+        {
+            File.WriteAllText(ServiceRun.StateFile, "not xml");
+            using (ServiceRun run = new ServiceRun())
+            {
+                run.Command("Mode3");
+            }
+            Assert.Equal(WeatherCenterDefs.WeatherCenterModes.Mode3, SavedState().commandedMode);
+        }
+
+        [Fact]
         public void AppGetsEveryReportAfterAppOpen()
         {
             using (ServiceRun run = new ServiceRun())

@@ -17,7 +17,7 @@ namespace GenericHid
             ref long lpSource,
             int dwMessageId,
             int dwLanguageZId,
-            String lpBuffer,
+            System.Text.StringBuilder lpBuffer,
             int nSize,
             int Arguments
             );
@@ -31,7 +31,7 @@ namespace GenericHid
             int errorNum = 0;
             string message = "";
 
-            message = new string(Convert.ToChar(0), 129);
+            System.Text.StringBuilder buffer = new System.Text.StringBuilder(129);
             errorNum = Marshal.GetLastWin32Error();
             long Arguements = 0;
 
@@ -41,11 +41,12 @@ namespace GenericHid
                 ref Arguements,
                 (int)errorNum,
                 0,
-                message,
+                buffer,
                 128,
                 0
                 )
             );
+            message = buffer.ToString();
 
             //Trim message by removing carriage return and  linefeed: 
             if (bytes > 2)  //the message isn't a blank string

@@ -26,9 +26,24 @@ namespace SystemDefs
             len = ioStream.ReadByte() * 256;
             //exceed to get bytes
             len += ioStream.ReadByte();
+            //a negative length means the stream ended
+            if (len < 0)
+            {
+                throw new EndOfStreamException();
+            }
             //numb bytes availbale shopild be lem
             byte[] inBuffer = new byte[len];
-            ioStream.Read(inBuffer, 0, len);
+            //a read may return fewer bytes than asked for, so read until all len have come
+            int read = 0;
+            while (read < len)
+            {
+                int n = ioStream.Read(inBuffer, read, len - read);
+                if (n <= 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                read += n;
+            }
             return streamEncoding.GetString(inBuffer);
         }
 
@@ -38,14 +53,15 @@ namespace SystemDefs
             int len = outBuffer.Length;
             if (len > UInt16.MaxValue)
             {
-                len = (int)UInt16.MaxValue;
+                //an even count, so no character is cut in half
+                len = (int)UInt16.MaxValue - 1;
             }
             ioStream.WriteByte((byte)(len / 256));
             ioStream.WriteByte((byte)(len & 255));
             ioStream.Write(outBuffer, 0, len);
             ioStream.Flush();
 
-            return outBuffer.Length + 2;
+            return len + 2;
         }
     }
 }

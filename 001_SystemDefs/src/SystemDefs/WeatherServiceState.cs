@@ -39,9 +39,10 @@ namespace SystemDefs
 
             DefaultFullName = Path.Combine(Directory.GetCurrentDirectory(), DefaultFileName);
             FileInfo fi = new FileInfo(DefaultFullName);
-            if (fi.Exists)
+            //a file that can't be read is made anew, as if there were none
+            WeatherServiceState tempws = fi.Exists ? DeSerialize(WeatherServiceState.DefaultFullName) : null;
+            if (tempws != null)
             {
-                WeatherServiceState tempws = DeSerialize(WeatherServiceState.DefaultFullName);
                 this.commandedDevice = tempws.commandedDevice;
                 this.commandedMode = tempws.commandedMode;
                 this.MacAddress = tempws.MacAddress;
@@ -146,10 +147,12 @@ namespace SystemDefs
             WeatherServiceState tc = null;
             try
             {
-                Stream stream = File.Open(filename, FileMode.Open);
-                XmlSerializer serializer = new XmlSerializer(typeof(WeatherServiceState));
-                tc = (WeatherServiceState)serializer.Deserialize(stream);
-                stream.Close();
+                using (Stream stream = File.Open(filename, FileMode.Open))
+                {
+                    XmlSerializer serializer = new XmlSerializer(typeof(WeatherServiceState));
+                    tc = (WeatherServiceState)serializer.Deserialize(stream);
+                    stream.Close();
+                }
 
             }
             catch (Exception ex)

@@ -51,7 +51,11 @@ namespace WeatherCenterProtocolData
         internal DataGroup getDataGroup(ref byte[] msg)
         {
             DataGroup dg = new DataGroup(ref msg);
-            dts[dg.GroupNumber] = dg;
+            //a group above currentRecord, or an invalid one, has no slot and is not kept
+            if (dg.GroupNumber < dts.Length)
+            {
+                dts[dg.GroupNumber] = dg;
+            }
             if (dg.GroupNumber == (byte)WeatherCenterProtocolData.WCProtocolDataGroups.currentRecord)
             {
                 //this group completes the dump
@@ -188,7 +192,8 @@ namespace WeatherCenterProtocolData
             {
                 for (int i = (int)WCProtocolDataGroups.maxMinDay; i < WeatherCenterDataDump.DATA_GROUPS_PER_DUMP; ++i)
                 {
-                    dts[i].writeStream(bw);
+                    //a group that never came goes out empty, as unInitailized
+                    (dts[i] ?? new DataGroup()).writeStream(bw);
                 }
             }//using
         }/////writeStream
@@ -248,6 +253,8 @@ namespace WeatherCenterProtocolData
             catch (Exception ex)
             {
                 EventMon.LogWarning(ex.Message);
+                //a group cut short ends the dump's read, so the dump is not taken as done
+                throw;
             }
             return dg;
         }
@@ -258,7 +265,7 @@ namespace WeatherCenterProtocolData
             bw.Write(this.GroupNumber);
             //write the num bytes to send
             bw.Write(this.count);
-            foreach (byte b in this.data)
+            foreach (byte b in this.data.Take(this.count))
             {
                 bw.Write(b);
             }
@@ -281,7 +288,11 @@ namespace WeatherCenterProtocolData
         {
             int start = WeatherCenterDataDump.findStartPreamble(msg);
             if (start < 0)
+            {
+                //no preamble, so the message holds no group; it is used up
+                msg = null;
                 return;
+            }
             this.groupNumber = msg[start + WeatherCenterDataDump.GROUP_NUM_OFFSET];
             ushort ph = (ushort)(msg[start + WeatherCenterDataDump.PACK_COUNT_H] << 8);
             ushort pl = (msg[start + WeatherCenterDataDump.PACK_COUNT_L]);
@@ -302,7 +313,7 @@ namespace WeatherCenterProtocolData
 
             //this could be only have the preamble in the message then there are no other bytes
             //if there are bytes
-            int extra = msg.Length - WeatherCenterDataDump.preambleSize;   //the header so far
+            int extra = msg.Length - start - WeatherCenterDataDump.preambleSize;   //the header so far
             if (extra > 0)
             {
                 Array.Reverse(msg);
@@ -311,18 +322,18 @@ namespace WeatherCenterProtocolData
                 start = WeatherCenterDataDump.findStartPreamble(msg);
                 if (start < 0)
                 {
-                    //load all the bytes and return;
-                    Array.Copy(msg, 0, this.data, 0, extra);
-                    this.count = extra;
-                    this.packetCount -= (ushort)(extra / WeatherCenterDataDump.packetSize);
+                    //load all the bytes the group expects and return;
+                    this.count = Math.Min(extra, this.data.Length);
+                    Array.Copy(msg, 0, this.data, 0, this.count);
+                    this.packetCount = packetsLeft();
                     msg = null;
                     return;
 
                 }
                 //else found another preamble in the middle, only save the bytes until you find it;
-                Array.Copy(msg, 0, this.data, 0, start);
-                this.count = start;
-                this.packetCount -= (ushort)(start / WeatherCenterDataDump.packetSize);
+                this.count = Math.Min(start, this.data.Length);
+                Array.Copy(msg, 0, this.data, 0, this.count);
+                this.packetCount = packetsLeft();
                 Array.Reverse(msg);
                 Array.Resize<byte>(ref msg, msg.Length - start);
                 Array.Reverse(msg);
@@ -342,27 +353,40 @@ namespace WeatherCenterProtocolData
             {
                 //no preamble found or msg is empty, so add all the bytes to the end of the data array and return false;
                 int ctoEnd = msg.Length;
-                if (msg.Length / WeatherCenterDataDump.packetSize <= this.packetCount)
+                if (ctoEnd <= this.data.Length - this.count)
                 {
                     Array.Copy(msg, 0, this.data, this.count, msg.Length);
                     this.count += ctoEnd;
-                    this.packetCount -= (ushort)(msg.Length / WeatherCenterDataDump.packetSize);
+                    this.packetCount = packetsLeft();
                     msg = null;
                     if (this.packetCount == 0) { return true; }   //just happens to end at the same time as the message
                     return false;  // data not done but message is gone
                 }
+                //more bytes than the group expects: fill it, the bytes beyond belong to no group
+                Array.Copy(msg, 0, this.data, this.count, this.data.Length - this.count);
+                this.count = this.data.Length;
+                this.packetCount = 0;
             }//else found another preamble in the middle, only save the bytes until you find it;
             else
             {
-                Array.Copy(msg, 0, this.data, this.count, start);
-                this.count += start;
-                this.packetCount -= (ushort)(start / WeatherCenterDataDump.packetSize);
+                int length = Math.Min(start, this.data.Length - this.count);
+                Array.Copy(msg, 0, this.data, this.count, length);
+                this.count += length;
+                this.packetCount = packetsLeft();
                 Array.Reverse(msg);
                 Array.Resize<byte>(ref msg, msg.Length - start);
                 Array.Reverse(msg);
                 return false; // if found preamble then cannot be done
             }
             return true;// can only get here if this packetCount reaches 0 the size of hte message exceeds the packet count;
+        }
+
+        /// <summary>
+        /// the packets still expected, a partly received one included
+        /// </summary>
+        private ushort packetsLeft()
+        {
+            return (ushort)((this.data.Length - this.count + WeatherCenterDataDump.packetSize - 1) / WeatherCenterDataDump.packetSize);
         }
     }////class DataGroup
 

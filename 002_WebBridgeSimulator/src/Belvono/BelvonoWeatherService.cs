@@ -213,8 +213,8 @@ namespace Belvono
                     catch (Exception e)
                    {
                         // Any failure in readData, pipe creation or writing ends here and is
-                        // logged under the same message.
-                        WCSMonitor.EventMon.LogWarning("Failed to create named pipe" + SystemDefs.WeatherCenterDefs.WeatherCenterApplicationDataDumpPipe);
+                        // logged with its cause.
+                        WCSMonitor.EventMon.LogWarning("Failed to read or send the data dump on " + SystemDefs.WeatherCenterDefs.WeatherCenterApplicationDataDumpPipe + ": " + e.Message);
                     }
                     break;
                 }
@@ -229,8 +229,8 @@ namespace Belvono
 			// The USB device is found before the report processor is built on it.
 			usb = new belvonoUSB ();
 			usb.FindTheHid ();
-			// Always starts from a Mode2 state built here, before the MAC address and portal flag
-			// below are applied.
+			// Restores the state saved in ServiceStates.xml, or starts in Mode2 when there is none,
+			// before the MAC address and portal flag below are applied.
 			myState = new SystemDefs.WeatherServiceState (SystemDefs.WeatherCenterDefs.WeatherCenterModes.Mode2);
 
 			reportProcessor = new weatherReportProcessor (usb);

@@ -69,11 +69,22 @@ namespace SystemDefs
 			int len = 0;
 
 			// Big-endian 2-byte length; ReadByte returning -1 at end of stream gives a negative
-			// length that throws.
+			// length, which is the end of the stream.
 			len = ioStream.ReadByte () * 256;
 			len += ioStream.ReadByte ();
+			if (len < 0) {
+				throw new EndOfStreamException ();
+			}
 			byte[] inBuffer = new byte[len];
-			ioStream.Read (inBuffer, 0, len);
+			// A read may return fewer bytes than asked for, so read until all len have come.
+			int read = 0;
+			while (read < len) {
+				int n = ioStream.Read (inBuffer, read, len - read);
+				if (n <= 0) {
+					throw new EndOfStreamException ();
+				}
+				read += n;
+			}
 
 			return streamEncoding.GetString (inBuffer);
 		}
@@ -82,17 +93,17 @@ namespace SystemDefs
 		{
 			byte[] outBuffer = streamEncoding.GetBytes (outString);
 			int len = outBuffer.Length;
-			// Strings over 65535 bytes are cut off, but the return value still counts the full
-			// length plus 2.
+			// Strings over 65535 bytes are cut to 65534, an even count so no character is cut in
+			// half; the return value counts what is written.
 			if (len > UInt16.MaxValue) {
-				len = (int)UInt16.MaxValue;
+				len = (int)UInt16.MaxValue - 1;
 			}
 			ioStream.WriteByte ((byte)(len / 256));
 			ioStream.WriteByte ((byte)(len & 255));
 			ioStream.Write (outBuffer, 0, len);
 			ioStream.Flush ();
 
-			return outBuffer.Length + 2;
+			return len + 2;
 		}
 	}
 }

@@ -40,14 +40,12 @@ namespace SystemDefs
             DefaultFullName = Path.Combine(System.IO.Directory.GetCurrentDirectory(), DefaultFileName);
             WCSMonitor.EventMon.LogWarning("41 Got here");
             FileInfo fileInfo = new FileInfo(DefaultFullName);
-            // If the file exists, the saved values replace cmode. If it does not, cmode is used
-            // and written out as a new file.
-            if (fileInfo.Exists)
+            // If the file exists and can be read, the saved values replace cmode. If not, cmode is
+            // used and written out as a new file.
+            WeatherServiceState TempWSS = fileInfo.Exists ? DeSerialize(DefaultFullName) : null;
+            if (TempWSS != null)
             {
                 WCSMonitor.EventMon.LogWarning("46 Got here" + DefaultFullName);
-                // DeSerialize returns null on a read or parse failure, so the field copies below
-                // would then throw NullReferenceException.
-                WeatherServiceState TempWSS = DeSerialize(DefaultFullName);
                 WCSMonitor.EventMon.LogWarning("48 Got here" );
                 this.commandedDevice = TempWSS.commandedDevice;
                 this.commandedMode = TempWSS.commandedMode;
@@ -117,10 +115,12 @@ namespace SystemDefs
             {
                 // OpenOrCreate with Read-only access: if the file is missing, the open throws,
                 // which leads to the null result.
-                Stream writer = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read); //Open file for read
-                XmlSerializer x = new XmlSerializer(typeof(WeatherServiceState));
-                TCDefs = (WeatherServiceState)x.Deserialize(writer);
-                writer.Close();
+                using (Stream writer = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read)) //Open file for read
+                {
+                    XmlSerializer x = new XmlSerializer(typeof(WeatherServiceState));
+                    TCDefs = (WeatherServiceState)x.Deserialize(writer);
+                    writer.Close();
+                }
             }
             catch (Exception e)
             {

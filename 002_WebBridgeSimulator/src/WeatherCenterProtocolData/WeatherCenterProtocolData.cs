@@ -45,9 +45,12 @@ namespace WeatherCenterProtocolData
         {
             DataGroup dg = new DataGroup(ref msg);
 
-            // GroupNumber comes from device bytes and is used as an index unchecked; anything
-            // above 6 throws IndexOutOfRangeException.
-            dts[dg.GroupNumber] = dg;
+            // GroupNumber comes from device bytes; a frame with a group above 6 has no slot and is
+            // not kept.
+            if (dg.GroupNumber < dts.Length)
+            {
+                dts[dg.GroupNumber] = dg;
+            }
             if (6 == dg.GroupNumber)
             {
                 Done = true;
@@ -182,10 +185,11 @@ namespace WeatherCenterProtocolData
             using (BinaryWriter bw = new BinaryWriter(onstream))
             {
 
-                // Writes groups 1 to 6 in order, so each must already be filled or this throws.
+                // Writes groups 1 to 6 in order; a group the device never sent goes out empty, as
+                // group 0.
                 for (int itr = 1; itr < 7; ++itr)
                 {
-                    dts[itr].writeStream(bw);
+                    (dts[itr] ?? new DataGroup()).writeStream(bw);
                 }
              }
         }
@@ -236,6 +240,8 @@ namespace WeatherCenterProtocolData
             catch (Exception e)
             {
                 WCSMonitor.EventMon.LogWarning(e.Message);
+                // A group cut short ends the dump's read, so the dump is not taken as done.
+                throw;
             }
             return dg;
         }
@@ -244,7 +250,7 @@ namespace WeatherCenterProtocolData
             bw.Write(GroupNumber);
             bw.Write(count);
 
-            foreach (byte b in data)
+            foreach (byte b in data.Take(count))
             {
                 bw.Write(b);
             }
@@ -263,6 +269,8 @@ namespace WeatherCenterProtocolData
             int start = WeatherCenterDataDump.findStartPreamble(msg);
             if (start < 0)
             {
+                // No preamble, so the message holds no group; it is used up.
+                msg = null;
                 return;
             }
             /* We have a preamble, followed by the groupNumber and the packet count */
@@ -284,11 +292,12 @@ namespace WeatherCenterProtocolData
                 packetCount = 0;
             }
 
-            // The buffer holds packetCount packets of 8 bytes each; copies beyond that size throw.
+            // The buffer holds packetCount packets of 8 bytes each; bytes beyond that size are
+            // dropped.
             data = new byte[packetCount * WeatherCenterDataDump.packetSize];
 
             /* remove the preamble bytes and count the rest if more then 0*/
-            int shift = msg.Length - WeatherCenterDataDump.preambleSize;
+            int shift = msg.Length - start - WeatherCenterDataDump.preambleSize;
             if (shift > 0)
             {
                 Array.Reverse(msg);
@@ -300,19 +309,18 @@ namespace WeatherCenterProtocolData
                 if (start < 0)
                 {
                     /* didn't find it, maybe the next call to update we'll find the next preamble; so add the rest and return */
-                    Array.Copy(msg, 0, data, 0, shift);
-                    count = shift;
-                    // packetCount now counts only the packets still expected; a trailing partial
-                    // packet is not subtracted.
-                    packetCount -= (ushort)(shift / WeatherCenterDataDump.packetSize);
+                    count = Math.Min(shift, data.Length);
+                    Array.Copy(msg, 0, data, 0, count);
+                    // packetCount now counts only the packets still expected.
+                    packetCount = packetsLeft();
 
                     msg = null;
                     return;
                 }
                 /* else found the next start preamble, so copy in the rest (up to that preamble) return ptr to that preamble, tell me whether we found one */
-                Array.Copy(msg, 0, data, 0, start);
-                count = start;
-                packetCount -= (ushort)(start / WeatherCenterDataDump.packetSize);
+                count = Math.Min(start, data.Length);
+                Array.Copy(msg, 0, data, 0, count);
+                packetCount = packetsLeft();
                 Array.Reverse(msg);
                 Array.Resize(ref msg, (msg.Length - start));   // remove the bytes before the preamble
                 Array.Reverse(msg);
@@ -340,14 +348,14 @@ namespace WeatherCenterProtocolData
             /* no preamble so add the whole and return */
             if (index < 0)
             {
-                // A message holding more packets than remain is not copied and falls through to
-                // return true, so its bytes are dropped.
-                if ((msg.Length / WeatherCenterDataDump.packetSize) <= packetCount)
+                // A message holding more bytes than remain fills the group below, and the bytes
+                // beyond it, which belong to no group, are dropped.
+                if (msg.Length <= (data.Length - count))
                 {
                     Array.Copy(msg, 0, data, count, msg.Length);
                     count += msg.Length;
 
-                    packetCount -= (ushort)(msg.Length / WeatherCenterDataDump.packetSize);
+                    packetCount = packetsLeft();
                     msg = null;
                     if (0 == packetCount)
                     {
@@ -357,17 +365,20 @@ namespace WeatherCenterProtocolData
 
                     return false;
                 }
-
+                Array.Copy(msg, 0, data, count, data.Length - count);
+                count = data.Length;
+                packetCount = 0;
             }
             else
             {
 
                 /* copy in the stuff up to the preamble */
-                Array.Copy(msg, 0, data, count, index);
-                count += index;
+                int length = Math.Min(index, data.Length - count);
+                Array.Copy(msg, 0, data, count, length);
+                count += length;
 
 
-                packetCount -= (ushort)(index / WeatherCenterDataDump.packetSize);
+                packetCount = packetsLeft();
                 Array.Reverse(msg);
                 Array.Resize(ref msg, (msg.Length - index));   // remove the bytes before the preamble
                 Array.Reverse(msg);
@@ -375,6 +386,14 @@ namespace WeatherCenterProtocolData
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// The packets still expected, a partly received one included.
+        /// </summary>
+        private ushort packetsLeft()
+        {
+            return (ushort)((data.Length - count + WeatherCenterDataDump.packetSize - 1) / WeatherCenterDataDump.packetSize);
         }
     }
 

@@ -21,9 +21,15 @@ namespace WeatherCenterApp.weatherStream
         public void streaming()
         {
             pipeClient.Connect();
-            StreamString ss = new StreamString(pipeClient);
-            int received = ss.ReadString().Length;
-            pipeClient.Close();
+            try
+            {
+                StreamString ss = new StreamString(pipeClient);
+                int received = ss.ReadString().Length;
+            }
+            finally
+            {
+                pipeClient.Close();
+            }
             return;
         }
     }
