@@ -16,7 +16,7 @@ namespace GenericHid
             int dwFlags,
             ref long lpSource,
             int dwMessageId,
-            int dwLanguageZId,
+            int dwLanguageId,
             System.Text.StringBuilder lpBuffer,
             int nSize,
             int Arguments
@@ -33,12 +33,12 @@ namespace GenericHid
 
             System.Text.StringBuilder buffer = new System.Text.StringBuilder(129);
             errorNum = Marshal.GetLastWin32Error();
-            long Arguements = 0;
+            long source = 0;
 
             //Get the message for the error code:
             bytes = (Debugging.FormatMessage(
                 Debugging.FORMAT_MESSAGE_FROM_SYSTEM,
-                ref Arguements,
+                ref source,
                 (int)errorNum,
                 0,
                 buffer,

@@ -40,18 +40,18 @@ namespace SystemDefs
             DefaultFullName = Path.Combine(Directory.GetCurrentDirectory(), DefaultFileName);
             FileInfo fi = new FileInfo(DefaultFullName);
             //a file that can't be read is made anew, as if there were none
-            WeatherServiceState tempws = fi.Exists ? DeSerialize(WeatherServiceState.DefaultFullName) : null;
-            if (tempws != null)
+            WeatherServiceState savedState = fi.Exists ? DeSerialize(WeatherServiceState.DefaultFullName) : null;
+            if (savedState != null)
             {
-                this.commandedDevice = tempws.commandedDevice;
-                this.commandedMode = tempws.commandedMode;
-                this.MacAddress = tempws.MacAddress;
-                this.useMetric = tempws.useMetric;
-                this.sendThirdParty = tempws.sendThirdParty;
-                this.sendWebPortal = tempws.sendWebPortal;
-                this.knots = tempws.knots;
-                this.kph = tempws.kph;
-                this.mph = tempws.mph;
+                this.commandedDevice = savedState.commandedDevice;
+                this.commandedMode = savedState.commandedMode;
+                this.MacAddress = savedState.MacAddress;
+                this.useMetric = savedState.useMetric;
+                this.sendThirdParty = savedState.sendThirdParty;
+                this.sendWebPortal = savedState.sendWebPortal;
+                this.knots = savedState.knots;
+                this.kph = savedState.kph;
+                this.mph = savedState.mph;
                 return;
             }
             else

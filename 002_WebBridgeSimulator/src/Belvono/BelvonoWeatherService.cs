@@ -198,14 +198,14 @@ namespace Belvono
 
                             // Allows a single client; WaitForConnection blocks the command thread
                             // until the app connects to the dump pipe.
-                            using (NamedPipeServerStream pipewriter_test =
+                            using (NamedPipeServerStream dumpPipe =
                                 new NamedPipeServerStream(
                                     SystemDefs.WeatherCenterDefs.WeatherCenterApplicationDataDumpPipe,
                                     PipeDirection.InOut, 1,
                                     PipeTransmissionMode.Byte))
                             {
-                                pipewriter_test.WaitForConnection();
-                                wcdd.writeStream(pipewriter_test);
+                                dumpPipe.WaitForConnection();
+                                wcdd.writeStream(dumpPipe);
                             }
                          }
                          break;

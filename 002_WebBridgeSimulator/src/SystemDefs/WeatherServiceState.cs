@@ -42,16 +42,16 @@ namespace SystemDefs
             FileInfo fileInfo = new FileInfo(DefaultFullName);
             // If the file exists and can be read, the saved values replace cmode. If not, cmode is
             // used and written out as a new file.
-            WeatherServiceState TempWSS = fileInfo.Exists ? DeSerialize(DefaultFullName) : null;
-            if (TempWSS != null)
+            WeatherServiceState savedState = fileInfo.Exists ? DeSerialize(DefaultFullName) : null;
+            if (savedState != null)
             {
                 WCSMonitor.EventMon.LogWarning("46 Got here" + DefaultFullName);
                 WCSMonitor.EventMon.LogWarning("48 Got here" );
-                this.commandedDevice = TempWSS.commandedDevice;
-                this.commandedMode = TempWSS.commandedMode;
-                this.MacAddress = TempWSS.MacAddress;
-                this.sendThirdParty = TempWSS.sendThirdParty;
-                this.sendWebPortal = TempWSS.sendWebPortal;
+                this.commandedDevice = savedState.commandedDevice;
+                this.commandedMode = savedState.commandedMode;
+                this.MacAddress = savedState.MacAddress;
+                this.sendThirdParty = savedState.sendThirdParty;
+                this.sendWebPortal = savedState.sendWebPortal;
             }
             else
             {
@@ -110,16 +110,16 @@ namespace SystemDefs
         /// </summary>
         public static WeatherServiceState DeSerialize(string filename)
         {
-            WeatherServiceState TCDefs = null;
+            WeatherServiceState state = null;
             try
             {
                 // OpenOrCreate with Read-only access: if the file is missing, the open throws,
                 // which leads to the null result.
-                using (Stream writer = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read)) //Open file for read
+                using (Stream reader = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Read)) //Open file for read
                 {
                     XmlSerializer x = new XmlSerializer(typeof(WeatherServiceState));
-                    TCDefs = (WeatherServiceState)x.Deserialize(writer);
-                    writer.Close();
+                    state = (WeatherServiceState)x.Deserialize(reader);
+                    reader.Close();
                 }
             }
             catch (Exception e)
@@ -127,7 +127,7 @@ namespace SystemDefs
 
                 WCSMonitor.EventMon.LogWarning("WeatherServiceState Deserialize Method:" + e.Message.ToString());
             }
-            return TCDefs;
+            return state;
         }
     }
         
