@@ -39,7 +39,7 @@ namespace AppSide
                         Console.Error.WriteLine("the data dump was cut short");
                         return 1;
                     }
-                    for (int group = 1; group < WeatherCenterDataDump.DATA_GROUPS_PER_DUMP; ++group)
+                    for (int group = (int)WCProtocolDataGroups.maxMinDay; group < WeatherCenterDataDump.DATA_GROUPS_PER_DUMP; ++group)
                     {
                         Console.WriteLine("group {0}: {1} bytes", dump.dts[group].GroupNumber, dump.dts[group].count);
                     }

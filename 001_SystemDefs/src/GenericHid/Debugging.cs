@@ -39,7 +39,7 @@ namespace GenericHid
             bytes = (Debugging.FormatMessage(
                 Debugging.FORMAT_MESSAGE_FROM_SYSTEM,
                 ref source,
-                (int)errorNum,
+                errorNum,
                 0,
                 buffer,
                 128,

@@ -54,7 +54,7 @@ namespace SystemDefs
             if (len > UInt16.MaxValue)
             {
                 //an even count, so no character is cut in half
-                len = (int)UInt16.MaxValue - 1;
+                len = UInt16.MaxValue - 1;
             }
             ioStream.WriteByte((byte)(len / 256));
             ioStream.WriteByte((byte)(len & 255));

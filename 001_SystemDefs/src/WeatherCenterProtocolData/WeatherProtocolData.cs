@@ -294,10 +294,10 @@ namespace WeatherCenterProtocolData
                 return;
             }
             this.groupNumber = msg[start + WeatherCenterDataDump.GROUP_NUM_OFFSET];
-            ushort ph = (ushort)(msg[start + WeatherCenterDataDump.PACK_COUNT_H] << 8);
-            ushort pl = (msg[start + WeatherCenterDataDump.PACK_COUNT_L]);
+            ushort countHigh = (ushort)(msg[start + WeatherCenterDataDump.PACK_COUNT_H] << 8);
+            ushort countLow = (msg[start + WeatherCenterDataDump.PACK_COUNT_L]);
 
-            this.packetCount = (ushort)(ph + pl);
+            this.packetCount = (ushort)(countHigh + countLow);
             switch (groupNumber)
             {
                 case (int)WCProtocolDataGroups.intervalData:
@@ -398,15 +398,15 @@ namespace WeatherCenterProtocolData
 
         public static double convertT(int i)
         {
-            return (double)(i - 1480) / 10.0;
+            return (i - 1480) / 10.0;
         }
         public static double convertWS(int i)
         {
-            return (double)(i) / 16.0;
+            return i / 16.0;
         }
         public static double convertRF(int i)
         {
-            return (double)(i) * RFtoInches;
+            return i * RFtoInches;
         }
         public static double ftoc(double f)
         {
@@ -434,28 +434,28 @@ namespace WeatherCenterProtocolData
 
         public static string ws_mph(int ws)
         {
-            return ((KMToMiles * (double)(ccalc.convertWS(ws)))).ToString("F",
+            return (KMToMiles * ccalc.convertWS(ws)).ToString("F",
                 System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static string ws_knots(int ws)
         {
-            return ((KMtoKnots * (double)(ccalc.convertWS(ws)))).ToString("F",
+            return (KMtoKnots * ccalc.convertWS(ws)).ToString("F",
                 System.Globalization.CultureInfo.InvariantCulture);
         }
         public static string rf_inches(int rf)
         {
-            return (((double)(ccalc.convertRF(rf)))).ToString("F",
+            return ccalc.convertRF(rf).ToString("F",
                 System.Globalization.CultureInfo.InvariantCulture);
         }
         public static string rf_mm(int rf)
         {
-            return ((double)(ccalc.convertRF(rf)) * RFInchesToMM).ToString("F",
+            return (ccalc.convertRF(rf) * RFInchesToMM).ToString("F",
                 System.Globalization.CultureInfo.InvariantCulture);
         }
         public static string rf_cm(int rf)
         {
-            return ((double)(ccalc.convertRF(rf)) * RFInchesToCM).ToString("F",
+            return (ccalc.convertRF(rf) * RFInchesToCM).ToString("F",
                 System.Globalization.CultureInfo.InvariantCulture);
         }
         public static string hpa_inches(int p)

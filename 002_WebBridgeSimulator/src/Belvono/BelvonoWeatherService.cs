@@ -21,24 +21,24 @@ namespace Belvono
 	public class BelvonoWeatherService: ServiceBase
 	{
         /// <summary>
-        /// These codes must match WeatherCenterServiceCommands; the SCM only passes custom commands
+        /// These codes are the WeatherCenterServiceCommands; the SCM only passes custom commands
         /// in the range 128 to 255.
         /// </summary>
-        private const int SPECIAL_MODE1 = 139;
-        private const int SPECIAL_MODE2 = 140;
-        private const int SPECIAL_MODE3 = 141;
-        private const int SPECIAL_MODE4 = 142;
-        private const int SPECIAL_READ_DUMP = 138;
-        private const int SPECIAL_SET_MAC = 137;
-        private const int SPECIAL_REGISTER = 136;
-        private const int SPECIAL_WEBPORTAL_DISABLE = 135;
-        private const int SPECIAL_WEBPORTAL_ENABLE = 134;
-        private const int SPECIAL_THIRDPARTY_DISABLE = 133;
-        private const int SPECIAL_THIRDPARTY_ENABLE = 132;
-        private const int SPECIAL_USE_USBWEBBRIDGE = 131;
-        private const int SPECIAL_USE_WEATHERCENTER = 130;
-        private const int SPECIAL_APPCLOSING = 129;
-        private const int SPECIAL_APPOPEN = 128;
+        private const int SPECIAL_MODE1 = (int)WeatherCenterDefs.WeatherCenterServiceCommands.Mode1;
+        private const int SPECIAL_MODE2 = (int)WeatherCenterDefs.WeatherCenterServiceCommands.Mode2;
+        private const int SPECIAL_MODE3 = (int)WeatherCenterDefs.WeatherCenterServiceCommands.Mode3;
+        private const int SPECIAL_MODE4 = (int)WeatherCenterDefs.WeatherCenterServiceCommands.Mode4;
+        private const int SPECIAL_READ_DUMP = (int)WeatherCenterDefs.WeatherCenterServiceCommands.ReadDataDump;
+        private const int SPECIAL_SET_MAC = (int)WeatherCenterDefs.WeatherCenterServiceCommands.SetMac;
+        private const int SPECIAL_REGISTER = (int)WeatherCenterDefs.WeatherCenterServiceCommands.Register;
+        private const int SPECIAL_WEBPORTAL_DISABLE = (int)WeatherCenterDefs.WeatherCenterServiceCommands.DisableWebPortalStreaming;
+        private const int SPECIAL_WEBPORTAL_ENABLE = (int)WeatherCenterDefs.WeatherCenterServiceCommands.EnableWebPortalStreaming;
+        private const int SPECIAL_THIRDPARTY_DISABLE = (int)WeatherCenterDefs.WeatherCenterServiceCommands.DisableThirdPartyStreaming;
+        private const int SPECIAL_THIRDPARTY_ENABLE = (int)WeatherCenterDefs.WeatherCenterServiceCommands.EnableThirdPartyStreaming;
+        private const int SPECIAL_USE_USBWEBBRIDGE = (int)WeatherCenterDefs.WeatherCenterServiceCommands.UseUSBWebBridge;
+        private const int SPECIAL_USE_WEATHERCENTER = (int)WeatherCenterDefs.WeatherCenterServiceCommands.UseWeatherCenter;
+        private const int SPECIAL_APPCLOSING = (int)WeatherCenterDefs.WeatherCenterServiceCommands.AppClosing;
+        private const int SPECIAL_APPOPEN = (int)WeatherCenterDefs.WeatherCenterServiceCommands.AppOpen;
 
 
         public SystemDefs.WeatherServiceState myState = new SystemDefs.WeatherServiceState();
@@ -110,7 +110,7 @@ namespace Belvono
                             clientStream.Connect();
                             using (BinaryReader br =
                                             new BinaryReader(
-                                            (Stream)clientStream))
+                                            clientStream))
                             {
                                 myState.MacAddress = br.ReadString();
                                 myState.sendWebPortal = true;

@@ -96,7 +96,7 @@ namespace SystemDefs
 			// Strings over 65535 bytes are cut to 65534, an even count so no character is cut in
 			// half; the return value counts what is written.
 			if (len > UInt16.MaxValue) {
-				len = (int)UInt16.MaxValue - 1;
+				len = UInt16.MaxValue - 1;
 			}
 			ioStream.WriteByte ((byte)(len / 256));
 			ioStream.WriteByte ((byte)(len & 255));

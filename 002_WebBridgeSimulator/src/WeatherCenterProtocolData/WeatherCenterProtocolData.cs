@@ -51,7 +51,7 @@ namespace WeatherCenterProtocolData
             {
                 dts[dg.GroupNumber] = dg;
             }
-            if (6 == dg.GroupNumber)
+            if ((byte)WCProtocolDataGroups.currentRecord == dg.GroupNumber)
             {
                 Done = true;
             }
@@ -142,15 +142,15 @@ namespace WeatherCenterProtocolData
 
             // The preamble is the first 0xAA directly followed by 0x55; a lone 0xAA or 0x55 in the
             // data before it is skipped.
-            ret = Array.IndexOf(msg, (byte)Byte0);
+            ret = Array.IndexOf(msg, Byte0);
             while (ret >= 0)
             {
-                ret1 = Array.IndexOf(msg, (byte)Byte1, ret + 1);
+                ret1 = Array.IndexOf(msg, Byte1, ret + 1);
                 if ((ret + 1) == ret1)
                 {
                     return ret;
                 }
-                ret = Array.IndexOf(msg, (byte)Byte0, ret + 1);
+                ret = Array.IndexOf(msg, Byte0, ret + 1);
             }
             return -1;
         }
@@ -165,7 +165,7 @@ namespace WeatherCenterProtocolData
                 {
 
                     // Groups 1 to 6 are read in order, matching writeStream; group 0 stays null.
-                    for (int itr = 1; itr < 7; ++itr)
+                    for (int itr = (int)WCProtocolDataGroups.maxMinDay; itr < DATA_GROUPS_PER_DUMP; ++itr)
                     {
                         DataGroup dg = DataGroup.readStream(br);
                         wcdd.dts[itr] = dg;
@@ -187,7 +187,7 @@ namespace WeatherCenterProtocolData
 
                 // Writes groups 1 to 6 in order; a group the device never sent goes out empty, as
                 // group 0.
-                for (int itr = 1; itr < 7; ++itr)
+                for (int itr = (int)WCProtocolDataGroups.maxMinDay; itr < DATA_GROUPS_PER_DUMP; ++itr)
                 {
                     (dts[itr] ?? new DataGroup()).writeStream(bw);
                 }
@@ -276,18 +276,18 @@ namespace WeatherCenterProtocolData
             /* We have a preamble, followed by the groupNumber and the packet count */
             groupNumber = msg[start + WeatherCenterDataDump.GROUP_NUM_OFFSET];
             // Example: high byte 0x01 and low byte 0x02 give 258 packets.
-            ushort byte0 = (ushort)(msg[start + WeatherCenterDataDump.PACK_COUNT_H] << 8);
-            ushort byte1 = msg[start + WeatherCenterDataDump.PACK_COUNT_L];
-            packetCount = (ushort)(byte0 + byte1);
+            ushort countHigh = (ushort)(msg[start + WeatherCenterDataDump.PACK_COUNT_H] << 8);
+            ushort countLow = msg[start + WeatherCenterDataDump.PACK_COUNT_L];
+            packetCount = (ushort)(countHigh + countLow);
 
-            if (groupNumber == 4)
+            if (groupNumber == (byte)WCProtocolDataGroups.intervalData)
             {
                 // Pressure groups carry four times the stated count, so 10 becomes 40 packets, or
                 // 320 bytes.
                 packetCount *= 4;
             }
 
-            if (groupNumber == 6)
+            if (groupNumber == (byte)WCProtocolDataGroups.currentRecord)
             {
                 packetCount = 0;
             }

@@ -40,7 +40,7 @@ namespace WeatherCenterProtocolData
 
         public static double convertRF(int i)
         {
-            return (double)i * RFtoInches;
+            return i * RFtoInches;
         }
 
         public static double ftoc(double f)
@@ -90,7 +90,7 @@ namespace WeatherCenterProtocolData
 
         public static string hpa_inches(int p)
         {
-            return (HpaToInchesHG * (double)p).ToString("F", System.Globalization.CultureInfo.InvariantCulture);
+            return (HpaToInchesHG * p).ToString("F", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static string windir(byte d)

@@ -87,8 +87,8 @@ namespace WebBridgeSimulator.WeatherSensors
         /// Ranges for C1..C7. C1 and C5 span the full UInt16 range at the top, so for them only the
         /// lower bound can reject a value.
         /// </summary>
-        private static UInt16 C1Max = (UInt16)65535; 
-        private static UInt16 C2Max = (UInt16)8191;
+        private static UInt16 C1Max = 65535; 
+        private static UInt16 C2Max = 8191;
         private static UInt16 C3Max = 1024;
         private static UInt16 C4Max = 4096;
         private static UInt16 C5Max = 65535;

@@ -22,9 +22,9 @@ This parameter may require detailed logic for values related to rainfall buckets
     /// </summary>
     public class rainfall
     {
-        private static readonly decimal Max = (decimal)999.9;
-        private static readonly decimal Min = (decimal)0.0;
-        decimal rain = (decimal)0.0;
+        private static readonly decimal Max = 999.9m;
+        private static readonly decimal Min = 0.0m;
+        decimal rain = 0.0m;
 
 
         public rainfall(decimal t)
