@@ -352,20 +352,14 @@ namespace WeatherCenterProtocolData
             if (start < 0)
             {
                 //no preamble found or msg is empty, so add all the bytes to the end of the data array and return false;
-                int ctoEnd = msg.Length;
-                if (ctoEnd <= this.data.Length - this.count)
-                {
-                    Array.Copy(msg, 0, this.data, this.count, msg.Length);
-                    this.count += ctoEnd;
-                    this.packetCount = packetsLeft();
-                    msg = null;
-                    if (this.packetCount == 0) { return true; }   //just happens to end at the same time as the message
-                    return false;  // data not done but message is gone
-                }
-                //more bytes than the group expects: fill it, the bytes beyond belong to no group
-                Array.Copy(msg, 0, this.data, this.count, this.data.Length - this.count);
-                this.count = this.data.Length;
-                this.packetCount = 0;
+                //more bytes than the group expects fill it, the bytes beyond belong to no group
+                int ctoEnd = Math.Min(msg.Length, this.data.Length - this.count);
+                Array.Copy(msg, 0, this.data, this.count, ctoEnd);
+                this.count += ctoEnd;
+                this.packetCount = packetsLeft();
+                msg = null;
+                if (this.packetCount == 0) { return true; }   //the group is full
+                return false;  // data not done but message is gone
             }//else found another preamble in the middle, only save the bytes until you find it;
             else
             {
@@ -378,7 +372,6 @@ namespace WeatherCenterProtocolData
                 Array.Reverse(msg);
                 return false; // if found preamble then cannot be done
             }
-            return true;// can only get here if this packetCount reaches 0 the size of hte message exceeds the packet count;
         }
 
         /// <summary>

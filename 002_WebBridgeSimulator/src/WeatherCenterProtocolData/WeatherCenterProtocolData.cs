@@ -348,26 +348,21 @@ namespace WeatherCenterProtocolData
             /* no preamble so add the whole and return */
             if (index < 0)
             {
-                // A message holding more bytes than remain fills the group below, and the bytes
-                // beyond it, which belong to no group, are dropped.
-                if (msg.Length <= (data.Length - count))
+                // A message holding more bytes than remain fills the group, and the bytes beyond
+                // it, which belong to no group, are dropped.
+                int length = Math.Min(msg.Length, data.Length - count);
+                Array.Copy(msg, 0, data, count, length);
+                count += length;
+
+                packetCount = packetsLeft();
+                msg = null;
+                if (0 == packetCount)
                 {
-                    Array.Copy(msg, 0, data, count, msg.Length);
-                    count += msg.Length;
-
-                    packetCount = packetsLeft();
-                    msg = null;
-                    if (0 == packetCount)
-                    {
-                        return true;
-                    }
-
-
-                    return false;
+                    return true;
                 }
-                Array.Copy(msg, 0, data, count, data.Length - count);
-                count = data.Length;
-                packetCount = 0;
+
+
+                return false;
             }
             else
             {
@@ -385,7 +380,6 @@ namespace WeatherCenterProtocolData
 
                 return false;
             }
-            return true;
         }
 
         /// <summary>
