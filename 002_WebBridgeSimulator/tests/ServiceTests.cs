@@ -161,9 +161,23 @@ namespace service_rev2.Tests
                 app.Connect(10000);
                 run.Command("AppOpen");
                 run.Command("Mode3");
-                string[] reports = TwoReports(new BinaryReader(app).ReadString);
-                Assert.StartsWith("&mt=5inOne&windspeed=6", reports[0]);
-                Assert.StartsWith("&mt=pressure&C1=BCE5", reports[1]);
+                // Readings made before the app's subscription are not delivered, so the first may be missed.
+                BinaryReader reader = new BinaryReader(app);
+                string fiveInOne = null, pressure = null;
+                while (fiveInOne == null || pressure == null)
+                {
+                    string report = ServiceRun.Within(Task.Run(() => reader.ReadString()));
+                    if (report.StartsWith("&mt=5inOne", StringComparison.Ordinal))
+                    {
+                        fiveInOne = report;
+                    }
+                    else
+                    {
+                        pressure = report;
+                    }
+                }
+                Assert.StartsWith("&mt=5inOne&windspeed=", fiveInOne);
+                Assert.StartsWith("&mt=pressure&C1=BCE5", pressure);
             }
         }
 
